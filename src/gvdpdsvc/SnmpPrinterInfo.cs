@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Net;
 using De.Lantavo.BroadcastSearch;
-using De.Lantavo.Common.JobDefinitions;
 using Dart.Snmp;
-using gvdp;
+using De.Lantavo.DorrelorStatus.Snmp;
 using De.Lantavo.Common.Localization;
 using VariableCollection = Dart.Snmp.VariableCollection;
 using VariableList = Dart.Snmp.VariableList;
@@ -412,6 +413,213 @@ namespace gvdpdsvc
             MarkerSuppliesInfos[0] = new SnmpMarkerSupplies();
             MarkerSuppliesInfos[0].Description = "Black";
             NumberOfColorants=0;
+        }
+    }
+
+    /// <summary>
+    /// Reads a printer through one of the SnmpRead classes and fills the readers from the variables
+    /// they return.
+    /// </summary>
+    // SNMP layout read by gvdpdsvc.SnmpPrinterInfo (every table row is `entry.column.index`):
+    // Standard tables (RFC 3805 Printer MIB, RFC 2790 Host Resources), index `hrDeviceIndex(1).row`, columns as in the MIB:
+    //   input     1.3.6.1.2.1.43.8.2.1   2 Type (3 manual, 5 roll, else cut sheet), 3 DimUnit, 4 MediaDimFeedDirDeclared,
+    //                                    5 MediaDimXFeedDirDeclared, 6 MediaDimFeedDirChosen, 7 MediaDimXFeedDirChosen (thousandths of mm),
+    //                                    8 CapacityUnit, 9 MaxCapacity, 10 CurrentLevel, 11 Status, 12 MediaName, 13 Name,
+    //                                    20 MediaWeight, 21 MediaType
+    //   marker    1.3.6.1.2.1.43.10.2.1  2 MarkTech, 3 CounterUnit, 4 LifeCount (Counter32), 5 PowerOnCount (Counter32), 6 ProcessColorants,
+    //                                    7 SpotColorants, 8 AddressabilityUnit, 9 AddressabilityFeedDir, 10 AddressabilityXFeedDir,
+    //                                    11 NorthMargin, 12 SouthMargin, 13 WestMargin, 14 EastMargin, 15 Status
+    //   supplies  1.3.6.1.2.1.43.11.1.1  2 MarkerIndex, 3 ColorantIndex, 4 Class, 5 Type, 6 Description, 7 SupplyUnit, 8 MaxCapacity, 9 Level
+    //   colorant  1.3.6.1.2.1.43.12.1.1  3 Role, 4 Value (colorant name: cyan, magenta, yellow, black)
+    // Scalars (read with one Get, and present in a full walk):
+    //   sysDescr 1.3.6.1.2.1.1.1.0 (model), sysObjectID 1.3.6.1.2.1.1.2.0 (under 1.3.6.1.4.1.21687), sysUpTime 1.3.6.1.2.1.1.3.0 (TimeTicks),
+    //   sysName 1.3.6.1.2.1.1.5.0, ifPhysAddress.1 1.3.6.1.2.1.2.2.1.6.1 (6 octets, MAC), hrDeviceStatus 1.3.6.1.2.1.25.3.2.1.5.1,
+    //   hrPrinterStatus 1.3.6.1.2.1.25.3.5.1.1.1 (1 other=sleeping, 3 idle, 4 printing, 5 warmup),
+    //   hrPrinterDetectedErrorState 1.3.6.1.2.1.25.3.5.1.2.1 (octets; code 0 = top bit of byte 0: 0 paper low, 1 no paper, 2 toner low,
+    //   3 no toner, 4 door open, 5 jammed, 6 offline, 7 service requested, 8 input tray missing, 9 output tray missing, 10 marker supply missing,
+    //   11 output near full, 12 output full),
+    //   display message 1.3.6.1.4.1.21687.1.1.1.20.6.0 (text).
+    // Enterprise tables under E = 1.3.6.1.4.1.21687.1.1.1, `column.row` (tier data `column.tier.row`), columns numbered in the order of the
+    // class's fields from 1; dates as text in the invariant culture (e.g. "12/13/2026 09:30:00"):
+    //   accounting    E.3        1 access (Integer), 2 label, 3 defaultValue, 4 typeId (Integer); rows 1..3
+    //   counters      E.4.4.1    1 Index, 2 DisplayName, 3 Total (text or number, must fit an int), 4 Unit (text, e.g. "prints")
+    //   versions      E.13.1.1   1 Index, 2 DisplayName (SoftwareVersion, SerialNumber, PrinterFirmwareVersion, ScannerFirmwareVersion), 3 Version
+    //   current job   E.20.2     1 Title, 2 Status, 3 State; row 1
+    //   pending jobs  E.20.3.1   1 Index, 2 Title, 3 UserName, 4 MediaName, 5 LastSubmitted (date text), 6 Status, 7 State
+    //   tiers         E.23.1.1   1 Index, 2 DisplayName, 3 Type (1 Mono, 2 Color)
+    //   tier data     E.23.2.1   1 Index, 2 DisplayName, 3 CoverageMinimum, 4 CoverageMaximum (Gauge32), 5 AreaValueInSquareMillimeter
+    //                            (Counter32 or number text), 6 AreaUnit (Integer, 31 SquareMillimeters, 34 SquareMeters, ...), 7 StartDate, 8 EndDate
+    public static class SnmpPrinterInfo
+    {
+        private const string Enterprise = "1.3.6.1.4.1.21687.1.1.1";
+
+        private static readonly string[] InputColumns =
+        {
+            "Index", "Type", "DimUnit", "MediaDimFeedDirDeclared", "MediaDimXFeedDirDeclared", "MediaDimFeedDirChosen",
+            "MediaDimXFeedDirChosen", "CapacityUnit", "MaxCapacity", "CurrentLevel", "Status", "MediaName", "Name",
+            null, null, null, null, null, null, "MediaWeight", "MediaType"
+        };
+
+        private static readonly string[] MarkerColumns =
+        {
+            "Index", "MarkTech", "CounterUnit", "LifeCount", "PowerOnCount", "ProcessColorants", "SpotColorants",
+            "AddressabilityUnit", "AddressabilityFeedDir", "AddressabilityXFeedDir", "NorthMargin", "SouthMargin",
+            "WestMargin", "EastMargin", "Status"
+        };
+
+        private static readonly string[] SuppliesColumns =
+        {
+            "Index", "MarkerIndex", "ColorantIndex", "Class", "Type", "Description", "SupplyUnit", "MaxCapacity", "Level"
+        };
+
+        private static readonly string[] TiersDataColumns =
+        {
+            "Index", "DisplayName", "CoverageMinimum", "CoverageMaximum", "AreaValueInSquareMillimeter", "AreaUnit",
+            "StartDate", "EndDate"
+        };
+
+        private static readonly Dictionary<string, string> StatusScalars = new Dictionary<string, string>
+        {
+            { "1.3.6.1.2.1.1.1.0", "DeviceDescription" },
+            { "1.3.6.1.2.1.1.3.0", "DeviceUpTime" },
+            { "1.3.6.1.2.1.1.5.0", "sysName" },
+            { "1.3.6.1.2.1.2.2.1.6.1", "MACAddress" },
+            { "1.3.6.1.2.1.25.3.2.1.5.1", "hrDeviceStatus" },
+            { SimpleStatus.hrPrinterStatus, "hrPrinterStatus" },
+            { SimpleStatus.hrPrinterDetectedErrorState, "hrPrinterDetectedErrorState" },
+            { SimpleStatus.uiDisplayMessage, "dorrelorQueueCurrentDisplayPrinterState" }
+        };
+
+        /// <summary>
+        /// Creates the reader when info is null, reads the agent and fills the reader, or gives it
+        /// its offline values when Read returns null. Exceptions from Read reach the caller.
+        /// </summary>
+        public static void DoSnmpWork<T>(LantavoDorrelorAgent agent, ref T info, string snmpCommunity) where T : SnmpRead, new()
+        {
+            if (info == null) { info = new T(); }
+            var result = info.Read(agent, new Manager(), snmpCommunity);
+            if (result == null)
+            {
+                info.Default();
+            }
+            else
+            {
+                info.Fill(result);
+            }
+        }
+
+        public static void FillStatus(SnmpStatusInfo info, VariableList x)
+        {
+            foreach (var pair in x)
+            {
+                string field;
+                if (StatusScalars.TryGetValue(pair.Key, out field)) { SetField(info, field, pair.Value); }
+            }
+            info.InputInfos = ReadTable<SnmpPrinterInput>(x, "1.3.6.1.2.1.43.8.2.1", InputColumns);
+            info.MarkerInfos = ReadTable<SnmpMarker>(x, "1.3.6.1.2.1.43.10.2.1", MarkerColumns);
+            info.MarkerSuppliesInfos = ReadTable<SnmpMarkerSupplies>(x, "1.3.6.1.2.1.43.11.1.1", SuppliesColumns);
+            info.MarkerColorantInfos = ReadTable<SnmpMarkerColorant>(x, "1.3.6.1.2.1.43.12.1.1", "Index", null, "Role", "Value");
+            info.NumberOfColorants = info.MarkerColorantInfos?.Length ?? 0;
+            info.CounterInfos = ReadTable<SnmpCounter>(x, Enterprise + ".4.4.1", "Index", "DisplayName", "Total", "Unit");
+            info.TierInfos = ReadTable<SnmpTiers>(x, Enterprise + ".23.1.1", "Index", "DisplayName", "Type");
+            if (info.TierInfos != null)
+            {
+                // Tier data rows are indexed tier.row, so each tier takes the rows under its own index.
+                var tiersData = ReadRows<SnmpTiersData>(x, Enterprise + ".23.2.1", TiersDataColumns);
+                foreach (var tier in info.TierInfos)
+                {
+                    tier.Data = tiersData.Where(y => y.Key.StartsWith(tier.Index + ".", StringComparison.Ordinal)).Select(y => y.Value).ToArray();
+                }
+            }
+            info.dorrelorQueueCurrentJob = ReadTable<SnmpCurrentJob>(x, Enterprise + ".20.2",
+                "dorrelorQueueCurrentJobTitle", "dorrelorQueueCurrentJobStatus", "dorrelorQueueCurrentJobState")?[0];
+        }
+
+        public static void FillPendingJobs(SnmpPendingJobInfo info, VariableList x)
+        {
+            info.PendingJobInfos = ReadTable<SnmpPendingJob>(x, Enterprise + ".20.3.1", "Index", "dorrelorQueuePendingTitle",
+                "dorrelorQueuePendingUserName", "dorrelorQueuePendingMediaName", "dorrelorQueuePendingLastSubmitted",
+                "dorrelorQueuePendingStatus", "dorrelorQueuePendingState");
+        }
+
+        public static void FillVersions(SnmpVersionInfo info, VariableList x)
+        {
+            info.VersionInfos = ReadTable<SnmpInformation>(x, Enterprise + ".13.1.1", "Index", "DisplayName", "Version");
+        }
+
+        /// <summary>
+        /// Row n of the accounting table replaces entry n - 1; rows past the entries are left out.
+        /// </summary>
+        public static void FillAccountingInfo(SnmpAccountingInfo info, VariableList x)
+        {
+            foreach (var row in ReadRows<SnmpAccountingEntry>(x, Enterprise + ".3", "access", "label", "defaultValue", "typeId"))
+            {
+                int index = int.Parse(row.Key, CultureInfo.InvariantCulture) - 1;
+                if (index >= 0 && index < info.Entries.Length) { info.Entries[index] = row.Value; }
+            }
+        }
+
+        public static void FillPrinterData(SnmpPrinterData info, VariableList x)
+        {
+            FillStatus(info.dorrelorStatus, x);
+            FillAccountingInfo(info.dorrelorAccounting, x);
+        }
+
+        /// <summary>
+        /// The rows of a table, in walk order, or null when the walk carries none.
+        /// </summary>
+        private static T[] ReadTable<T>(VariableList x, string entryOid, params string[] columns) where T : new()
+        {
+            var rows = ReadRows<T>(x, entryOid, columns);
+            return rows.Count > 0 ? rows.Values.ToArray() : null;
+        }
+
+        /// <summary>
+        /// The rows under entryOid, keyed by the index after the column. Column n sets the field
+        /// named at position n - 1 of columns, and the last index arc sets an Index field.
+        /// </summary>
+        private static OrderedDictionary<string, T> ReadRows<T>(VariableList x, string entryOid, params string[] columns) where T : new()
+        {
+            var rows = new OrderedDictionary<string, T>();
+            foreach (var pair in x)
+            {
+                var arcs = pair.Key.StartsWith(entryOid + ".", StringComparison.Ordinal) ? pair.Key.Substring(entryOid.Length + 1).Split(new[] { '.' }, 2) : null;
+                if (arcs == null || arcs.Length < 2) { continue; }
+
+                T row;
+                if (!rows.TryGetValue(arcs[1], out row))
+                {
+                    row = new T();
+                    typeof(T).GetField("Index")?.SetValue(row, int.Parse(arcs[1].Substring(arcs[1].LastIndexOf('.') + 1), CultureInfo.InvariantCulture));
+                    rows.Add(arcs[1], row);
+                }
+                int column = int.Parse(arcs[0], CultureInfo.InvariantCulture);
+                if (column <= columns.Length && columns[column - 1] != null) { SetField(row, columns[column - 1], pair.Value); }
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// Octets go to byte[] fields as they are; every other field takes the value's text in the
+        /// invariant culture. Null values, as in an error response, are left out.
+        /// </summary>
+        private static void SetField(object target, string name, Variable variable)
+        {
+            if (variable.Value == null) { return; }
+            var field = target.GetType().GetField(name);
+            var type = field.FieldType;
+            if (type == typeof(byte[]))
+            {
+                field.SetValue(target, variable.Value as byte[]);
+            }
+            else if (type.IsEnum)
+            {
+                field.SetValue(target, Enum.ToObject(type, int.Parse(variable.ToString(), CultureInfo.InvariantCulture)));
+            }
+            else
+            {
+                field.SetValue(target, Convert.ChangeType(variable.ToString(), type, CultureInfo.InvariantCulture));
+            }
         }
     }
 }

@@ -85,72 +85,72 @@ namespace De.Lantavo.DorrelorStatus
         /// <summary>
         /// Paper is low.
         /// </summary>
-        PaperLow = 0,
+        PaperLow = 1 << 0,
 
         /// <summary>
         /// Paper is empty.
         /// </summary>
-        PaperEmpty = 1,
+        PaperEmpty = 1 << 1,
 
         /// <summary>
         /// Toner is low.
         /// </summary>
-        TonerLow = 2,
+        TonerLow = 1 << 2,
 
         /// <summary>
         /// Toner is empty.
         /// </summary>
-        TonerEmpty = 3,
+        TonerEmpty = 1 << 3,
 
         /// <summary>
         /// Door is open.
         /// </summary>
-        DoorOpen = 4,
+        DoorOpen = 1 << 4,
 
         /// <summary>
         /// Paper jam occured.
         /// </summary>
-        PaperJam = 5,
+        PaperJam = 1 << 5,
 
         /// <summary>
         /// Printer is offline.
         /// </summary>
-        Offline = 6,
+        Offline = 1 << 6,
 
         /// <summary>
         /// Service is needed.
         /// </summary>
-        ServiceNeeded = 7,
+        ServiceNeeded = 1 << 7,
 
         /// <summary>
         /// Input tray is missing.
         /// </summary>
-        InputTrayMissing = 8,
+        InputTrayMissing = 1 << 8,
 
         /// <summary>
         /// Output tray is missing.
         /// </summary>
-        OutputTrayMissing = 9,
+        OutputTrayMissing = 1 << 9,
 
         /// <summary>
         /// Toner is missing.
         /// </summary>
-        TonerMissing = 10,
+        TonerMissing = 1 << 10,
 
         /// <summary>
         /// Stacker is almost full.
         /// </summary>
-        StackerAlmostFull = 11,
+        StackerAlmostFull = 1 << 11,
 
         /// <summary>
         /// Stacker is full.
         /// </summary>
-        StackerFull = 12,
+        StackerFull = 1 << 12,
 
         /// <summary>
         /// Preventive maintainance is due.
         /// </summary>
-        PreventiveMaintainanceDue = 13
+        PreventiveMaintainanceDue = 1 << 13
     };
     #endregion
 

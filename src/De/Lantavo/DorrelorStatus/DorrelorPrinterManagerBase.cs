@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using De.Lantavo.BroadcastSearch;
@@ -69,6 +70,7 @@ namespace De.Lantavo.DorrelorStatus
             set
             {
                 _snmpCommunity = value;
+                CurrentSettings.SNMPCommunity = value;
                 RaisePropertyChanged(SnmpCommunityPropertyName);
             }
         }
@@ -151,7 +153,7 @@ namespace De.Lantavo.DorrelorStatus
             try
             {
                 // A new community string makes earlier results unreliable. The list is cleared and
-                // discovery runs again with the setting, which this property does not update.
+                // discovery runs again with the setting, which the property has just updated.
                 if (e.PropertyName == SnmpCommunityPropertyName)
                 {
                     _dorrelorPrinters.Clear();
@@ -386,9 +388,8 @@ namespace De.Lantavo.DorrelorStatus
             }
             else
             {
-                // A failed lookup still reports success = true, with a null printer. Handlers have
-                // to test the printer, not the flag.
-                OnValidationFinished(null, true);
+                // A failed lookup reports failure, with a null printer.
+                OnValidationFinished(null, false);
             }
             IsValidating = false;
         }
@@ -617,10 +618,8 @@ namespace De.Lantavo.DorrelorStatus
             // DetailsBackgroundWorker_DoWork.
             printer.LastUpdated = DateTime.Now;
             printer.Status = DorrelorPrinterStatus.Idle;
-            // The flags start from PaperLow rather than from an empty value, so every warning
-            // below is OR-ed onto it. Any "no warning" check has to take that starting value into
-            // account.
-            printer.WarningError = DorrelorPrinterWarningError.PaperLow;
+            // The flags start from no flag, and every warning below is OR-ed onto it.
+            printer.WarningError = 0;
             // Zero and negative values leave Status at Idle. Values above 5 also keep Idle,
             // because no case matches them.
             if (dorrelorStatusInfo.hrPrinterStatus > 0)

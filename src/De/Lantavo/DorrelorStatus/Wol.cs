@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using De.Lantavo.Common;
 
 namespace De.Lantavo.DorrelorStatus
 {
@@ -32,8 +34,10 @@ namespace De.Lantavo.DorrelorStatus
             {
                 using (UdpClient client = new UdpClient())
                 {
-                    client.Connect(IPAddress.Broadcast, 12287);
+                    // Broadcast is allowed before Connect, since connecting to a broadcast address
+                    // without it is refused.
                     client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+                    client.Connect(IPAddress.Parse(LantavoNewTools.ReadNonEnumValue(new AppSettingsReader(), "WakeOnLanAddress", "255.255.255.255")), 12287);
                     client.Send(magicPacket.ToArray(), magicPacket.Count);
                 }
             }
