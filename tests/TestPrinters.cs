@@ -31,6 +31,7 @@ namespace DorrelorStatus.Tests
         public void Dispose()
         {
             _standIn.Dispose();
+            Directory.Delete(TestPrinters.DataRoot, true);
         }
     }
 
@@ -53,6 +54,8 @@ namespace DorrelorStatus.Tests
         public const string Colour = "DORRELOR-COLOUR";
         public const string Remote = "DORRELOR-REMOTE";
 
+        public static readonly string DataRoot = Path.Combine(Path.GetTempPath(), "dorrelor-tests");
+
         public static DorrelorStatusSetting Settings(bool discoveryEnabled = true, bool ipv4Only = true, string community = "public", params string[] customPrinters)
         {
             return new DorrelorStatusSetting
@@ -72,7 +75,7 @@ namespace DorrelorStatus.Tests
         /// </summary>
         public static string NewDataDirectory(DorrelorStatusSetting settings = null, List<byte[]> macAddresses = null)
         {
-            string root = Path.Combine(Path.GetTempPath(), "dorrelor-tests", Guid.NewGuid().ToString("N"));
+            string root = Path.Combine(DataRoot, Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", root);
             string folder = Path.Combine(root, "DORRELOR Status");
             Directory.CreateDirectory(folder);
