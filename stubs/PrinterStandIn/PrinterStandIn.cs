@@ -55,13 +55,17 @@ namespace PrinterStandIn
 
                 Socket discoverySocket = standIn.Bind(discoveryAddress);
 
+                List<int> discoverable = new List<int>();
                 for (int i = 0; i < standIn._printers.Count; i++)
                 {
-                    int index = i;
-                    standIn.Serve(standIn._printerSockets[i], () => new[] { index });
+                    standIn.Serve(standIn._printerSockets[i], new[] { i });
+                    if (standIn._printers[i].Discoverable)
+                    {
+                        discoverable.Add(i);
+                    }
                 }
 
-                standIn.Serve(discoverySocket, standIn.DiscoverableIndexes);
+                standIn.Serve(discoverySocket, discoverable);
             }
             catch
             {
@@ -101,25 +105,11 @@ namespace PrinterStandIn
             return socket;
         }
 
-        private IEnumerable<int> DiscoverableIndexes()
-        {
-            List<int> indexes = new List<int>();
-            for (int i = 0; i < _printers.Count; i++)
-            {
-                if (_printers[i].Discoverable)
-                {
-                    indexes.Add(i);
-                }
-            }
-
-            return indexes;
-        }
-
         /// <summary>
         /// Receives on the socket until it is closed; every request is answered by each printer
         /// that answerers lists, from that printer's own socket.
         /// </summary>
-        private void Serve(Socket socket, Func<IEnumerable<int>> answerers)
+        private void Serve(Socket socket, IList<int> answerers)
         {
             Thread thread = new Thread(() =>
             {
@@ -157,7 +147,7 @@ namespace PrinterStandIn
                         continue;
                     }
 
-                    foreach (int index in answerers())
+                    foreach (int index in answerers)
                     {
                         try
                         {

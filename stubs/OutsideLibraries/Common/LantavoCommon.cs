@@ -77,17 +77,12 @@ namespace De.Lantavo.Common
         /// </summary>
         public static string GetRootedPath(string path, string basePath, Environment.SpecialFolder folder, Environment.SpecialFolderOption option)
         {
-            if (Path.IsPathRooted(path))
-            {
-                return path;
-            }
-
-            if (basePath == null)
+            if (basePath == null && !Path.IsPathRooted(path))
             {
                 basePath = Environment.GetFolderPath(folder, option);
             }
 
-            return Path.Combine(basePath, path);
+            return GetRootedPath(path, basePath);
         }
 
         public static void ClearAndAdd<T>(ICollection<T> collection, IEnumerable<T> items)
