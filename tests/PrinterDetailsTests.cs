@@ -42,6 +42,8 @@ namespace DorrelorStatus.Tests
             var tiers = mono.TiersCollection.Single();
             Assert.Equal("Mono", tiers.DataType);
             Assert.Equal("Package A: 150 SquareMeters" + Environment.NewLine + "Package B: 75 SquareMeters", tiers.DataAsString);
+            tiers.Data.Clear();
+            Assert.Equal(string.Empty, tiers.DataAsString);
             Assert.Equal("floor-plan.plt Processing Active", $"{mono.CurrentJob.PendingTitle} {mono.CurrentJob.PendingStatus} {mono.CurrentJob.PendingState}");
             Assert.Equal(new[] { "elevation-north.plt jordan PLAIN PAPER", "section-b.pdf alex TRACING PAPER" }, mono.DorrelorPendingJobs.Select(x => $"{x.PendingTitle} {x.PendingUserName} {x.PendingMediaName}"));
             Assert.Equal(new DateTime(2026, 12, 13, 9, 45, 0), mono.DorrelorPendingJobs[1].PendingLastSubmitted);
@@ -62,6 +64,31 @@ namespace DorrelorStatus.Tests
             Assert.Empty(remote.TiersCollection);
             Assert.Null(remote.CurrentJob);
             Assert.Empty(remote.DorrelorPendingJobs);
+        }
+
+        [Fact]
+        public void CountersFollowTheNumberOfCountersAndColorants()
+        {
+            NewDataDirectory(Settings(discoveryEnabled: false));
+            using (var manager = new TestPrinterManager())
+            {
+                // Only the total counter; then three and four counters of a printer with three colorants.
+                Assert.Equal(new[] { "Total Run  1000" }, Counters(manager, 1));
+                Assert.Equal(new[] { "Meter A Color 1001", "Meter B  1002", "Total Run  1000" }, Counters(manager, 3));
+                Assert.Equal(new[] { "Meter A Color 1001", "Meter B Cyan 1002", "Meter C Cyan 1003", "Total Run  1000" }, Counters(manager, 4));
+            }
+        }
+
+        private static string[] Counters(TestPrinterManager manager, int counters)
+        {
+            var printer = new DorrelorPrinter(new LantavoDorrelorAgent { IpAddress = "127.0.0.3", AddressFamily = AddressFamily.InterNetwork });
+            manager.Populate(printer, new SnmpStatusInfo
+            {
+                CounterInfos = Enumerable.Range(0, counters).Select(x => new SnmpCounter { Total = (1000 + x).ToString(CultureInfo.InvariantCulture), Unit = "prints" }).ToArray(),
+                MarkerColorantInfos = new[] { "cyan", "magenta", "yellow" }.Select(x => new SnmpMarkerColorant { Value = x }).ToArray(),
+                NumberOfColorants = 3
+            });
+            return printer.Counters.Select(x => $"{x.CounterName} {x.CounterType} {x.Value}").ToArray();
         }
 
         [Fact]

@@ -109,6 +109,11 @@ namespace DorrelorStatus.Tests
                 WaitForPrinters(manager);
                 Assert.Empty(manager.DorrelorPrinters);
 
+                // The printer answers the ping but not SNMP: the failed poll still frees it.
+                var printer = new DorrelorPrinter(new LantavoDorrelorAgent { IpAddress = "127.0.0.1", AddressFamily = AddressFamily.InterNetwork });
+                manager.GetPrinterDetail(printer);
+                Assert.True(SpinWait.SpinUntil(() => !printer.IsBusy, 30000));
+
                 manager.SnmpCommunity = "public";
                 Assert.Equal("public", manager.CurrentSettings.SNMPCommunity);
                 WaitForPrinters(manager);

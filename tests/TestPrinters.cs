@@ -6,6 +6,7 @@ using System.Net;
 using System.Threading;
 using De.Lantavo.Common;
 using De.Lantavo.DorrelorStatus;
+using gvdpdsvc;
 using Xunit;
 using StandIn = PrinterStandIn.PrinterStandIn;
 
@@ -45,6 +46,11 @@ namespace DorrelorStatus.Tests
         public void RemoveAll()
         {
             ClearDorrelorPrinters();
+        }
+
+        public void Populate(DorrelorPrinter printer, SnmpStatusInfo statusInfo)
+        {
+            PopulatePrinterDetails(printer, statusInfo, new SnmpPendingJobInfo());
         }
     }
 

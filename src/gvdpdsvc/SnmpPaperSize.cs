@@ -26,7 +26,7 @@ namespace gvdpdsvc
                 if (_name == null || !_name.Equals(value, StringComparison.Ordinal))
                 {
                     _name = value;
-                    OnPropertyChanged("name");
+                    OnPropertyChanged("Name");
                 }
             }
         }

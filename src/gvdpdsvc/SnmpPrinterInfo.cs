@@ -337,10 +337,6 @@ namespace gvdpdsvc
                 // address.
                 var peer = new Dart.Snmp.IPEndPoint(agent.IpAddress, agent.AddressFamily, 161);
 
-                // Shared by all roots, so a reduced timeout carries over. If one root fails at 100
-                // and at 10, the value drops to 1, and every later root gets a single try at 1 or
-                // 0.
-                var timeout = 100;
                 var retVal = new VariableList();
 
                 // The first three are the SimpleStatus OIDs. The fourth is ifPhysAddress of
@@ -355,6 +351,9 @@ namespace gvdpdsvc
 
                 foreach (string basicRootOid in SimpleStatus.basicRootOIDs)
                 {
+                    // Each root starts again at 100, so a root that failed doesn't shorten the
+                    // tries of the next ones.
+                    var timeout = 100;
                     bool success = false;
                     while (!success)
                     {

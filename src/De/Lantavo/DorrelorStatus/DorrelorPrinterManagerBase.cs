@@ -282,7 +282,7 @@ namespace De.Lantavo.DorrelorStatus
 
                 var printer = (DorrelorPrinter)e.Argument;
                 // The printer goes back through Result so the completed handler can clear its busy
-                // flags. An exception below leaves Result unset, and IsBusy then stays true.
+                // flags. An exception below leaves Result unset, so the flags are cleared here.
                 e.Result = e.Argument;
                 // Version data is read only on the first poll of each printer. Any failure there
                 // is swallowed, so status and job polling still run.
@@ -303,9 +303,18 @@ namespace De.Lantavo.DorrelorStatus
                     }
                     catch { }
                 }
-                SnmpPrinterInfo.DoSnmpWork(printer.DorrelorAgent, ref dorrelorStatusInfo, CurrentSettings.SNMPCommunity);
-                SnmpPrinterInfo.DoSnmpWork(printer.DorrelorAgent, ref pendingJobInfo, CurrentSettings.SNMPCommunity);
-                PopulatePrinterDetails(printer, dorrelorStatusInfo, pendingJobInfo);
+                try
+                {
+                    SnmpPrinterInfo.DoSnmpWork(printer.DorrelorAgent, ref dorrelorStatusInfo, CurrentSettings.SNMPCommunity);
+                    SnmpPrinterInfo.DoSnmpWork(printer.DorrelorAgent, ref pendingJobInfo, CurrentSettings.SNMPCommunity);
+                    PopulatePrinterDetails(printer, dorrelorStatusInfo, pendingJobInfo);
+                }
+                catch
+                {
+                    printer.IsRefreshing = false;
+                    printer.IsBusy = false;
+                    throw;
+                }
             }
         }
 
@@ -313,7 +322,9 @@ namespace De.Lantavo.DorrelorStatus
         {
             try
             {
-                var printer = e.Result as DorrelorPrinter;
+                // Result rethrows a failed worker's exception, so it is read only without one.
+                if (e.Error != null) { LantavoTracer.TraceException(e.Error); }
+                var printer = e.Error == null ? e.Result as DorrelorPrinter : null;
                 if (printer != null)
                 {
                     printer.IsRefreshing = false;
@@ -501,7 +512,8 @@ namespace De.Lantavo.DorrelorStatus
                         break;
                 }
             }
-            if (dorrelorStatusInfo.CounterInfos != null)
+            // An empty counter table, like a missing one, leaves the counters as they were.
+            if (dorrelorStatusInfo.CounterInfos?.Length > 0)
             {
                 printer.Counters.Clear();
                 // The number of counters sets the layout. Index 0 is always the total, added last
@@ -526,16 +538,17 @@ namespace De.Lantavo.DorrelorStatus
                                             : StringHelpers.TitleCase(dorrelorStatusInfo.MarkerColorantInfos[0].Value),
                             LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("Home_MachineStatus_CounterInformation_MeterA_Label")));
 
-                        // MarkerColorantInfos[3] is read only when there is more than one
-                        // colorant. A single-colorant printer gets an empty colorant label for
-                        // meter B.
+                        // MarkerColorantInfos[3] is read only when there are four or more
+                        // colorants. Other printers get an empty colorant label for meter B.
                         printer.Counters.Add(new DorrelorCounter(Convert.ToInt32(dorrelorStatusInfo.CounterInfos[2].Total, CultureInfo.InvariantCulture),
                             StringHelpers.TitleCase(dorrelorStatusInfo.CounterInfos[2].Unit),
-                            dorrelorStatusInfo.NumberOfColorants > 1 ? StringHelpers.TitleCase(dorrelorStatusInfo.MarkerColorantInfos[3].Value) : string.Empty,
+                            dorrelorStatusInfo.NumberOfColorants > 3 ? StringHelpers.TitleCase(dorrelorStatusInfo.MarkerColorantInfos[3].Value) : string.Empty,
                             LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("Home_MachineStatus_CounterInformation_MeterB_Label")));
                         break;
-                    // Counts of 0, 1 or 4 and more land here. This branch reads CounterInfos[1] to
-                    // [3], so fewer than four counters would index past the end.
+                    // Only the total counter: there are no meters.
+                    case 1:
+                        break;
+                    // Counts of 4 and more land here. This branch reads CounterInfos[1] to [3].
                     default:
                         printer.Counters.Add(new DorrelorCounter(Convert.ToInt32(dorrelorStatusInfo.CounterInfos[1].Total, CultureInfo.InvariantCulture),
                             StringHelpers.TitleCase(dorrelorStatusInfo.CounterInfos[1].Unit),
@@ -544,9 +557,9 @@ namespace De.Lantavo.DorrelorStatus
 #pragma warning restore CA1904 // GetLocalizedStringForKey is handled as a resource
                                 LantavoLocalization.CurrentCulture.Culture.GetLocalizedStringForKey("Home_MachineStatus_CounterInformation_MeterA_Label")));
 
-                        // More than two colorants means index 3 exists. Otherwise the first
+                        // More than three colorants means index 3 exists. Otherwise the first
                         // colorant names meter B.
-                        if (dorrelorStatusInfo.MarkerColorantInfos.Length > 2)
+                        if (dorrelorStatusInfo.MarkerColorantInfos.Length > 3)
                         {
                             printer.Counters.Add(new DorrelorCounter(Convert.ToInt32(dorrelorStatusInfo.CounterInfos[2].Total, CultureInfo.InvariantCulture),
                             StringHelpers.TitleCase(dorrelorStatusInfo.CounterInfos[2].Unit),
@@ -676,11 +689,11 @@ namespace De.Lantavo.DorrelorStatus
                                 // The test is on MarkerInfos, but the switch reads
                                 // MarkerSuppliesInfos.Length. Offline placeholders replace the
                                 // toners only for sleeping printers (status 1) with one or four
-                                // supplies; any other count leaves the list empty.
+                                // supplies; any other count, or none read, leaves the list empty.
                                 if (dorrelorStatusInfo.hrPrinterStatus == 1 && dorrelorStatusInfo.MarkerInfos != null)
                                 {
                                     printer.Toners.Clear();
-                                    switch (dorrelorStatusInfo.MarkerSuppliesInfos.Length)
+                                    switch (dorrelorStatusInfo.MarkerSuppliesInfos?.Length)
                                     {
                                         case 1:
                                             printer.Toners.Add(new DorrelorToner(0, LantavoTonerState.Offline, LantavoColorantColor.K));

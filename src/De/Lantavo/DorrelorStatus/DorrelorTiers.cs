@@ -20,15 +20,16 @@ namespace De.Lantavo.DorrelorStatus
         /// <summary>
         /// Items are hooked when added and unhooked when removed, so an entry's later edits also
         /// refresh DataAsString. Exceptions are traced rather than rethrown, so a failing entry
-        /// cannot break the caller that changed the collection.
+        /// cannot break the caller that changed the collection. Entries dropped by Clear stay
+        /// hooked, since a Reset names none.
         /// </summary>
         private void Data_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             try
             {
                 // Set by both loops so that a batch of adds and removes rebuilds the summary only
-                // once.
-                bool bUpdateAllData = false;
+                // once. A Reset, as from Clear, carries no OldItems and rebuilds it as well.
+                bool bUpdateAllData = e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset;
                 if (e.NewItems != null)
                 {
                     foreach (object item in e.NewItems)
