@@ -757,24 +757,24 @@ namespace De.Lantavo.DorrelorStatus
             return (errorState[error / 8] & (1 << (7 - (error % 8)))) != 0;
         }
 
-        private static List<DorrelorFeeder> DoFeeders(SnmpStatusInfo ksi)
+        private static List<DorrelorFeeder> DoFeeders(SnmpStatusInfo statusInfo)
         {
             var feeders = new List<DorrelorFeeder>();
-            for (int i = 0; i < ksi.InputInfos.Length; i++)
+            for (int i = 0; i < statusInfo.InputInfos.Length; i++)
             {
                 var newFeeder = new DorrelorFeeder
                 {
-                    HasLevel = ksi.InputInfos[i].CurrentLevel >= 0 || ksi.InputInfos[i].CurrentLevel == -2
+                    HasLevel = statusInfo.InputInfos[i].CurrentLevel >= 0 || statusInfo.InputInfos[i].CurrentLevel == -2
                 };
                 if (newFeeder.HasLevel)
                 {
-                    newFeeder.Level = ksi.InputInfos[i].CurrentLevel;
+                    newFeeder.Level = statusInfo.InputInfos[i].CurrentLevel;
                 }
                 else
                 {
                     newFeeder.Level = 0;
                 }
-                switch (ksi.InputInfos[i].Type)
+                switch (statusInfo.InputInfos[i].Type)
                 {
                     case 3:
                         newFeeder.FeederType = LantavoFeederType.Manual;
@@ -789,17 +789,17 @@ namespace De.Lantavo.DorrelorStatus
                 // Media dimensions are divided by 1000 before going to a millimetre size. For
                 // example, 914000 gives 914.0. A missing feed length keeps the cross-feed width
                 // with length 0.
-                if (ksi.InputInfos[i].MediaDimFeedDirChosen >= 0)
+                if (statusInfo.InputInfos[i].MediaDimFeedDirChosen >= 0)
                 {
                     newFeeder.Size = new LantavoMillimeterSize(
-                        ksi.InputInfos[i].MediaDimXFeedDirChosen / 1000.0,
-                        ksi.InputInfos[i].MediaDimFeedDirChosen / 1000.0
+                        statusInfo.InputInfos[i].MediaDimXFeedDirChosen / 1000.0,
+                        statusInfo.InputInfos[i].MediaDimFeedDirChosen / 1000.0
                     );
                 }
-                else if (ksi.InputInfos[i].MediaDimXFeedDirChosen >= 0)
+                else if (statusInfo.InputInfos[i].MediaDimXFeedDirChosen >= 0)
                 {
                     newFeeder.Size = new LantavoMillimeterSize(
-                        ksi.InputInfos[i].MediaDimXFeedDirChosen / 1000.0,
+                        statusInfo.InputInfos[i].MediaDimXFeedDirChosen / 1000.0,
                         0.0
                     );
                 }
@@ -807,7 +807,7 @@ namespace De.Lantavo.DorrelorStatus
                 {
                     newFeeder.Size = new LantavoMillimeterSize(0, 0);
                 }
-                newFeeder.MediaName = StringHelpers.TitleCase(ksi.InputInfos[i].MediaName);
+                newFeeder.MediaName = StringHelpers.TitleCase(statusInfo.InputInfos[i].MediaName);
 
                 feeders.Add(newFeeder);
             }
