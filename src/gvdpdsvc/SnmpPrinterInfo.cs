@@ -343,9 +343,9 @@ namespace gvdpdsvc
                 // interface 1.
                 var variableCollection = new VariableCollection()
                 {
-                    new Variable("1.3.6.1.2.1.25.3.5.1.1.1"),
-                    new Variable("1.3.6.1.2.1.25.3.5.1.2.1"),
-                    new Variable("1.3.6.1.4.1.21687.1.1.1.20.6.0"),
+                    new Variable(SimpleStatus.hrPrinterStatus),
+                    new Variable(SimpleStatus.hrPrinterDetectedErrorState),
+                    new Variable(SimpleStatus.uiDisplayMessage),
                     new Variable("1.3.6.1.2.1.2.2.1.6.1"),
                 };
 
