@@ -255,8 +255,7 @@ namespace De.Lantavo.DorrelorStatus
 
         private void DiscoveryBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            int sleepTime;
-            if (e.Argument is int) { sleepTime = (int)e.Argument; Thread.Sleep(sleepTime); }
+            if (e.Argument is int sleepTime) { Thread.Sleep(sleepTime); }
             LantavoTracer.TraceInfo("DiscoveryWorker starting work");
             RefreshAgents();
             LantavoTracer.TraceInfo("DiscoveryWorker finished work");
@@ -382,8 +381,7 @@ namespace De.Lantavo.DorrelorStatus
 
         private void ValidationBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            var result = e.Result;
-            var newPrinter = result as DorrelorPrinter;
+            var newPrinter = e.Result as DorrelorPrinter;
             if (newPrinter != null)
             {
                 if (DorrelorPrinters.Any(x => x.IpAddressOrHostname.Equals(newPrinter.IpAddressOrHostname, StringComparison.OrdinalIgnoreCase)))
