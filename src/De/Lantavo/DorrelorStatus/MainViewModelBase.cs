@@ -55,7 +55,6 @@ namespace De.Lantavo.DorrelorStatus
             _dorrelorPrinters = new ObservableCollection<DorrelorPrinter>();
 
             this.DorrelorPrinters = new ReadOnlyObservableCollection<DorrelorPrinter>(_dorrelorPrinters);
-            this.PrinterManager = printerManager;
             ((INotifyCollectionChanged)this.PrinterManager.DorrelorPrinters).CollectionChanged += DorrelorPrinters_CollectionChanged;
             // Subscribes first, then fills the list once so it isn't empty until the next manager
             // change.
@@ -80,28 +79,28 @@ namespace De.Lantavo.DorrelorStatus
         /// </summary>
         protected void RefreshDorrelorPrinters()
         {
-            var dorrelorAgents = this.PrinterManager.DorrelorPrinters.ToList();
+            var printers = this.PrinterManager.DorrelorPrinters.ToList();
 
             #region filter ipv4 only
 
             this.ListIsFiltered = this.PrinterManager.CurrentSettings.IPv4Only;
             if (this.ListIsFiltered)
             {
-                foreach (var dorrelorAgent in dorrelorAgents)
+                foreach (var printer in printers)
                 {
-                    if (IPAddress.Parse(dorrelorAgent.DorrelorAgent.IpAddress).IsIPv4MappedToIPv6)
+                    if (IPAddress.Parse(printer.DorrelorAgent.IpAddress).IsIPv4MappedToIPv6)
                     {
-                        dorrelorAgent.DorrelorAgent.AddressFamily = AddressFamily.InterNetwork;
-                        dorrelorAgent.DorrelorAgent.IpAddress = IPAddress.Parse(dorrelorAgent.DorrelorAgent.IpAddress).MapToIPv4().ToString();
-                        dorrelorAgent.IpAddressOrHostname = (!string.IsNullOrWhiteSpace(dorrelorAgent.DorrelorAgent.FullQualifiedDomainName)) ? dorrelorAgent.DorrelorAgent.FullQualifiedDomainName : dorrelorAgent.DorrelorAgent.IpAddress;
+                        printer.DorrelorAgent.AddressFamily = AddressFamily.InterNetwork;
+                        printer.DorrelorAgent.IpAddress = IPAddress.Parse(printer.DorrelorAgent.IpAddress).MapToIPv4().ToString();
+                        printer.IpAddressOrHostname = (!string.IsNullOrWhiteSpace(printer.DorrelorAgent.FullQualifiedDomainName)) ? printer.DorrelorAgent.FullQualifiedDomainName : printer.DorrelorAgent.IpAddress;
                     }
                 }
 
-                dorrelorAgents.RemoveAll(x => x.DorrelorAgent.AddressFamily == AddressFamily.InterNetworkV6);
+                printers.RemoveAll(x => x.DorrelorAgent.AddressFamily == AddressFamily.InterNetworkV6);
             }
             #endregion
 
-            LantavoNewTools.ClearAndAdd<DorrelorPrinter>(_dorrelorPrinters, dorrelorAgents);
+            LantavoNewTools.ClearAndAdd<DorrelorPrinter>(_dorrelorPrinters, printers);
 
             // Selection order: the same object; then a printer with the same address or host name,
             // since the list may hold new instances; then the first responding one; then the
