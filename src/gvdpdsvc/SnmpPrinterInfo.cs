@@ -359,8 +359,8 @@ namespace gvdpdsvc
                     {
                         try
                         {
-                            foreach (var sl in s.Walk(basicRootOid, SnmpVersion.Ver1, snmpCommunity, null, peer, 3, timeout))
-                                retVal.Add(sl.Key, sl.Value);
+                            foreach (var pair in s.Walk(basicRootOid, SnmpVersion.Ver1, snmpCommunity, null, peer, 3, timeout))
+                                retVal.Add(pair.Key, pair.Value);
 
                             success = true;
                         }
